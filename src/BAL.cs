@@ -1,0 +1,9 @@
+namespace BAL
+{
+    /// <summary>
+    /// Empty class; it holds no members.
+    /// </summary>
+    public class BAL
+    {
+    }
+}

@@ -1,0 +1,207 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Data;
+using System.Data.OleDb;
+
+namespace BAL.Production
+{
+    /// <summary>
+    /// Computes derived heat readings in place by evaluating each equation against the "Achieved"
+    /// values of the reading table.
+    /// </summary>
+    public class HeatProperties
+    {
+
+        #region Function to calculate heat properties
+        /// <summary>
+        /// function to calculate heat properties
+        /// </summary>
+        public void CalculateProperty(System.Data.DataTable dtReading, int GridReading, System.Data.DataTable dtEquation)
+        {
+            int Status = 0;
+            try
+            {
+                //remove the equations that have no matching reading
+                if (dtEquation != null && dtEquation.Rows.Count > 0 && dtReading != null && dtReading.Rows.Count > 0)
+                {
+                    // k advances only when the row is kept, because RemoveAt shifts the next row
+                    // into position k.
+                    for (int k = 0; k < dtEquation.Rows.Count; )
+                    {
+                        string strParameter = dtEquation.Rows[k]["equationName"].ToString();
+                        strParameter = strParameter.Trim();
+                        // Single quotes are doubled so a name containing one does not break the
+                        // Select filter expression.
+                        if (dtReading.Select("Name = '" + strParameter.Replace("'", "''") + "'").Any())
+                        {
+                            k++;
+                        }
+                        else
+                        {
+                            dtEquation.Rows.RemoveAt(k);
+                        }
+                    }
+                }
+
+                if (dtReading != null && dtReading.Rows.Count > 0 && dtEquation != null && dtEquation.Rows.Count > 0)
+                {
+                    double totalTarget = 0;
+                    double tempLb = 0;
+
+                    DataTable dt = dtReading;
+                    // Committing pending changes first means the caller's table carries only the
+                    // changes written below.
+                    if (dt != null) dt.AcceptChanges();
+                    int iCount = 0;
+                    if (dt != null) iCount = dt.Rows.Count;
+                    double[] t = new double[iCount];
+
+                    List<string> strEval = new List<string>();
+                    for (int i = 0; i < dtEquation.Rows.Count; i++)
+                    {
+                        string strName = dtEquation.Rows[i]["equationName"].ToString();
+                        string strEquation = dtEquation.Rows[i]["equation"].ToString();
+                        for (int j = 0; j < dt.Rows.Count; j++)
+                        {
+
+                            string name = dt.Rows[j]["Name"].ToString();
+                            if (name == strName)
+                            {
+                                totalTarget = totalTarget + System.Convert.ToDouble(0.000000000);
+
+                                // Substitution is plain text replacement, so a reading name that
+                                // is a substring of another name also replaces part of the longer
+                                // one.
+                                for (int k = 0; k < dt.Rows.Count; k++)
+                                {
+                                    string orgname = dt.Rows[k]["Name"].ToString();
+                                    if (strEquation.Contains(orgname))
+                                    {
+                                        string value = dt.Rows[k]["Achieved"].ToString();
+                                        // An empty reading is treated as zero so the expression
+                                        // still parses.
+                                        if (value == "") value = "0.000";
+                                        // Replacements accumulate in strEquation, so later reading
+                                        // names are matched against text that already holds
+                                        // earlier numbers.
+                                        strEquation = strEquation.Replace(orgname, value);
+                                    }
+
+                                }
+                                
+                                #region Performing Calculations
+
+                                try
+                                {
+                                    // Braces become parentheses because DataTable.Compute only
+                                    // accepts parentheses for grouping.
+                                    strEquation = strEquation.Replace("{", "(");
+                                    strEquation = strEquation.Replace("}", ")");
+
+                                    //Evaluates the equation
+                                    decimal calGr = (decimal)new DataTable().Compute(strEquation, null);
+                                    // Rounded to three decimals, e.g. 1.23456 becomes 1.235.
+                                    calGr = Math.Round(calGr, 3);
+                                    dt.Rows[j]["Achieved"] = calGr.ToString();
+                                    
+                                    if (GridReading == 1)
+                                    {
+                                        dt.Rows[j]["IsReadOnly"] = "1";
+                                    }
+                                    else if (GridReading == 2)
+                                    {
+                                        dt.Rows[j]["IsReadOnly"] = "1";
+                                    }
+                                    else
+                                    {
+                                        dt.Rows[j]["IsReadOnly"] = "1";
+                                    }
+                                }
+                                #endregion
+                                catch
+                                {
+                                    // A failed evaluation stores "0" instead of surfacing the
+                                    // error, so a bad equation shows as a zero value.
+                                    dt.Rows[j]["Achieved"] = "0";
+                                    if (GridReading == 1)
+                                    {
+                                        dt.Rows[j]["IsReadOnly"] = "1";
+                                    }
+                                    else if (GridReading == 2)
+                                    {
+                                        dt.Rows[j]["IsReadOnly"] = "1";
+                                    }
+                                    else
+                                    {
+                                        dt.Rows[j]["IsReadOnly"] = "1";
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+            catch (Exception)
+            {
+            }
+            Status = -1;
+        }
+        /// <summary>
+        /// function ta adjust th spectrodata
+        /// </summary>
+        public DataTable ArrangeSpectroData(DataTable dtSpectro, DataTable dtElement)
+        {
+            DataTable dtFinal = new DataTable();
+            try
+            {
+                dtFinal.Columns.Add("spectroId");
+                dtFinal.Columns.Add("Date");
+                dtFinal.Columns.Add("SampleNo");
+                for (int i = 0; i < dtSpectro.Rows.Count; i++)
+                {
+                    string strData = dtSpectro.Rows[i]["data"].ToString();
+
+                    // Empty segments, such as one after a trailing ';', are skipped below.
+                    string[] words = strData.Split(';');
+                    DataRow dr = dtFinal.NewRow();
+                    dr["spectroId"] = dtSpectro.Rows[i]["spectroId"].ToString();
+                    dr["Date"] = dtSpectro.Rows[i]["Date"].ToString();
+                    dr["SampleNo"] = dtSpectro.Rows[i]["SampleNo"].ToString();
+                    for (int j = 0; j < words.Length; j++)
+                    {
+                        if (words[j] != string.Empty)
+                        {
+
+                            // A segment with no ':' makes Substring throw, and the catch then
+                            // returns the rows built so far.
+                            DataRow drElm = dtElement.Select("ElementId='" + words[j].Substring(0, words[j].IndexOf(':')).Replace("'", "''") + "'").FirstOrDefault();
+                            if (drElm == null)
+                            {
+                                // Element ids with no entry in dtElement are dropped from the
+                                // output.
+                                continue;
+                            }
+                            if (!dtFinal.Columns.Contains(drElm["ElementName"].ToString()))
+                            {
+                                // Element columns are added as first met, so column order follows
+                                // the order of the first samples.
+                                dtFinal.Columns.Add(drElm["ElementName"].ToString());
+                            }
+                            dr[drElm["ElementName"].ToString()] = words[j].Substring(words[j].IndexOf(':') + 1);
+                           
+                        }
+                    }
+                    dtFinal.Rows.Add(dr);
+                }
+                return dtFinal;
+            }
+            catch (Exception)
+            {
+                // On any error the partly filled table is returned rather than an exception.
+                return dtFinal;
+            }
+        }
+        #endregion
+    }
+}
