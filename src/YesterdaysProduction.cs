@@ -55,10 +55,10 @@ namespace BAL
                 }
                 else
                 {
-                    // At or below 1000 the raw figure is kept and only labelled, e.g. 750 shows as
-                    // "750 Ton".
+                    // At or below 1000 the raw figure is kept in kilograms, e.g. 750 shows as
+                    // "750 Kg".
                     dblWeight = Convert.ToDouble(strWeight);
-                    strWeight = String.Format("{0:0.##}", dblWeight) + " Ton";
+                    strWeight = String.Format("{0:0.##}", dblWeight) + " Kg";
                 }
 
                 return strWeight;

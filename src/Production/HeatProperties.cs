@@ -100,7 +100,9 @@ namespace BAL.Production
                                     strEquation = strEquation.Replace("}", ")");
 
                                     //Evaluates the equation
-                                    decimal calGr = (decimal)new DataTable().Compute(strEquation, null);
+                                    // Compute returns Int32, Double or Decimal by the expression,
+                                    // so the result is converted, not unboxed.
+                                    decimal calGr = Convert.ToDecimal(new DataTable().Compute(strEquation, null));
                                     // Rounded to three decimals, e.g. 1.23456 becomes 1.235.
                                     calGr = Math.Round(calGr, 3);
                                     dt.Rows[j]["Achieved"] = calGr.ToString();

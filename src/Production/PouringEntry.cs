@@ -582,7 +582,7 @@ namespace BAL.Production
                                     }
                                     else
                                     {
-                                        dtMoldTypeIdXML.Rows.Add(drMoldtypeIdXml);
+                                        dtMoldTypeIdXML.Merge(dtMoldtypeIdXml, true, MissingSchemaAction.Ignore);
                                     }
 
                                     drMoldtypeIdXml1 = null;
@@ -1067,8 +1067,8 @@ namespace BAL.Production
                 if (dtMoldWiseCoreOld != null && dtMoldWiseCoreOld.Rows.Count > 0)
                 {
                     // The column types are changed on an empty clone before rows are imported,
-                    // because a column's type cannot change once it holds data. The copy itself is
-                    // not used below.
+                    // because a column's type cannot change once it holds data. The filter below
+                    // runs on this string copy, so a Guid-typed MoldTypeId does not break it.
                     DataTable dtMoldWiseCoreOld1 = dtMoldWiseCoreOld.Clone();
                     dtMoldWiseCoreOld1.Columns["CoreBoxID"].DataType = typeof(string);
                     dtMoldWiseCoreOld1.Columns["MoldTypeId"].DataType = typeof(string);
@@ -1090,7 +1090,7 @@ namespace BAL.Production
 
                     if (Moldidd != "" && dtMoldWiseCoreOld != null)
                     {
-                        DataTable dtOldMoldWiseCoreAll = dtMoldWiseCoreOld.Copy();
+                        DataTable dtOldMoldWiseCoreAll = dtMoldWiseCoreOld1.Copy();
                         // Old rows for molds still present are excluded, because the present rows
                         // replace them.
                         if (dtOldMoldWiseCoreAll != null && dtOldMoldWiseCoreAll.Rows.Count > 0 && dtOldMoldWiseCoreAll.Select("MoldTypeId Not in (" + Moldidd + ")").Any())
@@ -1515,18 +1515,21 @@ namespace BAL.Production
                                 // calculated.
                                 ProductionQty = 0;
                             }
+                            // Each casting row's OK quantity is added once, at its first BOQ
+                            // match, however many BOQ items the casting has.
+                            bool OkQtyAdded = false;
                             for (int j = 0; j < dtBOQClone.Rows.Count; j++)
                             {
                                 if (dtcastingTemp.Rows[i]["Casting_ID"].ToString() == dtBOQClone.Rows[j]["CastingID"].ToString())
                                 {
+                                    if (!OkQtyAdded) ProductionQty += Convert.ToInt32(dtcastingTemp.Rows[i]["OK_Qty"]);
+                                    OkQtyAdded = true;
                                     if (!BOQInsertOrEdit)
                                     {
-                                        ProductionQty += Convert.ToInt32(dtcastingTemp.Rows[i]["OK_Qty"]);
                                         ActualProductionQtyForConsumption = ProductionQty;
                                     }
                                     else
                                     {
-                                        ProductionQty += Convert.ToInt32(dtcastingTemp.Rows[i]["OK_Qty"]);
                                         if (dgvbatch.Columns.Contains("OKQtyTemp"))
                                         {
                                             // The OK quantity is read from dgvbatch at the casting
@@ -2532,7 +2535,7 @@ namespace BAL.Production
         /// <summary>
         /// Packs a production entry into a BatchDetails XML string of batches. Each batch holds
         /// CavityInformation rows, and each cavity row holds its CastingDetails. Stock problems are
-        /// collected in dtError as codes, but only the batch XML is returned.
+        /// collected in dtError as codes and returned as the second table, after BatchDetails.
         /// </summary>
         public async Task<DataSet> ProductionBindTables(int BatchId, DataTable dtBOQ, DataTable dtCore, DataTable dgvbatch, DataTable dgvcasting, Boolean isUpdate, Boolean isInwardBatchWise, Boolean lnkBOQStock, string p_IsType = "SAVE")
         {
@@ -2862,6 +2865,7 @@ namespace BAL.Production
 
                 DataSet dsRet = new DataSet();
                 dsRet.Tables.Add(dtRet);
+                dsRet.Tables.Add(dtError);
                 return dsRet;
             }
             catch (Exception)

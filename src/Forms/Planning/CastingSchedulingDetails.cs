@@ -9,8 +9,8 @@ namespace BAL.Forms.Planning
     {
         /// <summary>
         /// Reads each row's commit date, scripted start and sequence. It computes BatchStartDate by
-        /// running Lvl3, then Lvl2 on Lvl3's result, then Lvl1 on Lvl2's result. Every column must
-        /// convert, or Convert throws.
+        /// running Lvl3, then Lvl2 on Lvl3's result, then Lvl1 on Lvl2's result, and returns it in
+        /// each row's BatchStartDate column. Every column must convert, or Convert throws.
         /// </summary>
         public DataTable PendingOrderForPlanning(System.Data.DataTable dt, DataTable dtHolidays,string CompWeekOffDay)
         {
@@ -25,6 +25,8 @@ namespace BAL.Forms.Planning
                 IntCommitDate = Convert.ToDateTime(Convert.ToString(dr["IntCommitDate"]))
             }).ToList();
             
+            if (!dt.Columns.Contains("BatchStartDate")) dt.Columns.Add("BatchStartDate", typeof(DateTime));
+            for (int i = 0; i < IR.Count; i++) dt.Rows[i]["BatchStartDate"] = IR[i].BatchStartDate;
             return dt;
         }
 
