@@ -55,7 +55,7 @@ namespace BAL
                     if (dt.Rows.Count >= 14)
                     {
                         if (dt.Rows[13]["Total"] != null && dt.Rows[13]["Total"].ToString() != string.Empty && dt.Rows[1]["Total"] != null && dt.Rows[1]["Total"].ToString() != string.Empty)
-                            tempTotal = Math.Round((double.Parse(dt.Rows[13]["Total"].ToString()) / double.Parse(dt.Rows[1]["Total"].ToString())) * 1000, 2);
+                            tempTotal = Math.Round((double.Parse(dt.Rows[13]["Total"].ToString()) / double.Parse(dt.Rows[1]["Total"].ToString())) * 100, 2);
                         // If either total is blank, tempTotal still holds the last row's total
                         // from the loop above.
                         dt.Rows[11]["Total"] = tempTotal;

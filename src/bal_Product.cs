@@ -56,7 +56,7 @@ namespace BAL
             try
             {
 
-                return new dal_Customer().GetById(Id);
+                return new dal_Product().GetById(Id);
             }
             catch (Exception ex)
             {

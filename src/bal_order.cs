@@ -54,7 +54,7 @@ namespace BAL
             try
             {
 
-                return new dal_Customer().GetById(Id);
+                return new dal_order().GetById(Id);
             }
             catch (Exception ex)
             {

@@ -70,9 +70,9 @@ namespace BAL.Production
                             {
                                 totalTarget = totalTarget + System.Convert.ToDouble(0.000000000);
 
-                                // Substitution is plain text replacement, so a reading name that
-                                // is a substring of another name also replaces part of the longer
-                                // one.
+                                // Only a name in its braces, such as {C}, is replaced, so a name
+                                // that is part of another name, or of a number already put in, is
+                                // left alone.
                                 for (int k = 0; k < dt.Rows.Count; k++)
                                 {
                                     string orgname = dt.Rows[k]["Name"].ToString();
@@ -82,10 +82,7 @@ namespace BAL.Production
                                         // An empty reading is treated as zero so the expression
                                         // still parses.
                                         if (value == "") value = "0.000";
-                                        // Replacements accumulate in strEquation, so later reading
-                                        // names are matched against text that already holds
-                                        // earlier numbers.
-                                        strEquation = strEquation.Replace(orgname, value);
+                                        strEquation = strEquation.Replace("{" + orgname + "}", "{" + value + "}");
                                     }
 
                                 }
@@ -146,6 +143,7 @@ namespace BAL.Production
             }
             catch (Exception)
             {
+                throw;
             }
             Status = -1;
         }

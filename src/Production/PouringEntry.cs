@@ -322,9 +322,6 @@ namespace BAL.Production
                                 ChangeOldPouredQtyForStock(J, true, dgvitementry, IsUpdate);
                             }
                         }
-                        // Row 0 is processed again once for every matching XML row, whatever its
-                        // mold type. This throws if dgvitementry has no rows.
-                        ChangeOldPouredQtyForStock(0, true, dgvitementry, IsUpdate);
                     }
                 }
                 #endregion
@@ -653,11 +650,10 @@ namespace BAL.Production
                                                     dt_batch.Rows[k]["OkQnty"] = Convert.ToInt32(dt_batch.Rows[k]["OkQnty"]) - (Convert.ToInt32(dgvitementry.Rows[i]["OldPouredQty"])) * Convert.ToInt32(dt.Rows[j]["Cavity"].ToString());
                                                 }
                                             }
-                                            // On update the weight is increased by the full new
-                                            // pours, not by the difference. Repeated updates
-                                            // therefore keep adding to OKQtyWeight.
+                                            // Like the quantities, the weight takes only the change
+                                            // from the old pours.
                                             dt_batch.Rows[k]["OKQtyWeight"] = Convert.ToDouble(dt_batch.Rows[k]["OKQtyWeight"])
-                                                + (Convert.ToInt32(!(dgvitementry.Rows[i]["PouredQty"] != null && !(dgvitementry.Rows[i]["PouredQty"].ToString() == "")) ? 0 : dgvitementry.Rows[i]["PouredQty"])) * Convert.ToInt32(dt.Rows[j]["Cavity"].ToString()) * Convert.ToDouble(dt.Rows[j]["CastingNetWeight"].ToString());
+                                                + (Convert.ToInt32(!(dgvitementry.Rows[i]["PouredQty"] != null && !(dgvitementry.Rows[i]["PouredQty"].ToString() == "")) ? 0 : dgvitementry.Rows[i]["PouredQty"]) - Convert.ToInt32(!(dgvitementry.Rows[i]["OldPouredQty"] != null && !(dgvitementry.Rows[i]["OldPouredQty"].ToString() == "")) ? 0 : dgvitementry.Rows[i]["OldPouredQty"])) * Convert.ToInt32(dt.Rows[j]["Cavity"].ToString()) * Convert.ToDouble(dt.Rows[j]["CastingNetWeight"].ToString());
                                             string gwt = getAvgGrossWT(Guid.Parse(dt_batch.Rows[k]["CastingID"].ToString()), dgvitementry);
                                             if (gwt != null && gwt != "0")
                                                 dt_batch.Rows[k]["GrossWeight"] = gwt;
@@ -958,7 +954,7 @@ namespace BAL.Production
         }
         /// <summary>
         /// Returns the piece-weighted average gross weight of a casting over all molds with a
-        /// positive pour, formatted to three decimals, or "0.000" if none carry it. Example: 5
+        /// positive pour, formatted to three decimals, or "0" if none carry it. Example: 5
         /// pours × 2 cavities at 1.2 plus 3 × 4 at 1.5 gives (12+18)/22 = 1.364.
         /// </summary>
         private String getAvgGrossWT(Guid _castingId, DataTable dgvitementry)
@@ -1037,7 +1033,7 @@ namespace BAL.Production
             {
                 throw;
             }
-            return grossWt.ToString("0.000");
+            return grossWt == 0 ? "0" : grossWt.ToString("0.000");
         }
 
         /// <summary>
@@ -1751,7 +1747,8 @@ namespace BAL.Production
         /// <summary>
         /// Packs the pouring grid into the XML strings the save expects: a per-batch table with a
         /// CastingInformation sub-table, BOQ and core consumption, mold-type XML and the mold-type
-        /// id XML. The first table of the result (heat codes) is always empty.
+        /// id XML. The first table of the result (heat codes) is always empty; the third holds the
+        /// stock problems as codes, as ProductionBindTables gives them.
         /// </summary>
         public async Task<DataSet> BindTables(DataTable dtBOQ, Boolean ProcessEntryStartFromMolding, Boolean OrderWisePouring, Boolean SinglePieceCastingTraceability, DataTable dgvbatch, bool isCastCodeEnable, DataTable dtCoreAll, Boolean isUpdate, Boolean isHeatwise, Boolean isInwardBatchWise, DataTable dtMoldType, DataTable dtMoldTypeIdXML, Boolean lnkBOQStock, String p_IsType = "SAVE")
         {
@@ -1763,6 +1760,8 @@ namespace BAL.Production
                 DataTable dtItemsTemp = new DataTable();
                 DataTable dtBatchMain = new DataTable();
                 DataTable dtRejectionTemp = new DataTable();
+                DataTable dtError = new DataTable();
+                dtError.Columns.Add("MESSAGE");
 
                 String MoldTypexml = string.Empty;
                 String Batch_Table = string.Empty;
@@ -1792,6 +1791,9 @@ namespace BAL.Production
                                     string ConsumptionQty = (xn["ConsumptionQty"] != null && !string.IsNullOrEmpty(xn["ConsumptionQty"].InnerText) ? xn["ConsumptionQty"].InnerText : "0");
                                     if (Convert.ToDouble(ConsumptionQty) > Convert.ToDouble(Batchstock))
                                     {
+                                        DataRow dr = dtError.NewRow();
+                                        dr["MESSAGE"] = "-11";
+                                        dtError.Rows.Add(dr);
                                     }
                                 }
 
@@ -1801,6 +1803,9 @@ namespace BAL.Production
                             }
                             if (Math.Round(Convert.ToDecimal(TotalBatchWiseConsumableQty), 3) != Math.Round(Convert.ToDecimal(ConsumeQty), 3))
                             {
+                                DataRow dr = dtError.NewRow();
+                                dr["MESSAGE"] = "-12";
+                                dtError.Rows.Add(dr);
                             }
                         }
                     }
@@ -2106,10 +2111,11 @@ namespace BAL.Production
                     dtBatchMain.Rows[i]["version"] = isHeatwise;
                     if (dtBOQ != null && dtBOQ.Rows.Count > 0)
                     {
-                        // The stock check result is not used here, so an insufficient stock still
-                        // packs and returns.
                         if (!await func_StockValid(dtBOQ, isInwardBatchWise))
                         {
+                            DataRow dr = dtError.NewRow();
+                            dr["MESSAGE"] = "-13";
+                            dtError.Rows.Add(dr);
                         }
                     }
 
@@ -2189,6 +2195,7 @@ namespace BAL.Production
                 DataSet dsRet = new DataSet();
                 dsRet.Tables.Add(dtHeatCodeDetails);
                 dsRet.Tables.Add(dtRet);
+                dsRet.Tables.Add(dtError);
 
                 return dsRet;
 
@@ -2381,7 +2388,8 @@ namespace BAL.Production
 
         /// <summary>
         /// Returns the batch XML with rows removed where both quantity columns are zero. If no rows
-        /// are left, it keeps an empty table of the same name. Any error returns an empty string.
+        /// are left, it keeps an empty table of the same name. Any error returns the batch XML as it
+        /// came.
         /// </summary>
         public async Task<String> RemoveZeroQtyData(string Batchdetails, string Name, string ColName = "TransactionQty", string ColName2 = "ConsumptionQty")
         {
@@ -2419,6 +2427,7 @@ namespace BAL.Production
             }
             catch (Exception)
             {
+                ls_return = Batchdetails;
             }
 
             return ls_return;
@@ -2472,8 +2481,11 @@ namespace BAL.Production
                         {
                             if (dt_batchStock.Rows[i]["BatchStock"].ToString() != "" && ConsumptionQty > 0)
                             {
+                                // What this batch already gives is taken off its stock, and the
+                                // remaining need is added to it.
+                                double AssignedQty = Convert.ToDouble(String.IsNullOrEmpty(Convert.ToString(dt_batchStock.Rows[i]["TransactionQty"])) ? "0" : dt_batchStock.Rows[i]["TransactionQty"].ToString());
                                 TempQty = Temp;
-                                Temp -= Convert.ToDouble(dt_batchStock.Rows[i]["BatchStock"].ToString());
+                                Temp -= Convert.ToDouble(dt_batchStock.Rows[i]["BatchStock"].ToString()) - AssignedQty;
                                 if (Temp <= 0)
                                 {
                                     // The non-short-circuit & evaluates both operands, but the
@@ -2487,9 +2499,7 @@ namespace BAL.Production
                                         if (ItemInvMethod != (int)InventoryMethod.FIFO)
                                             dt_batchStock.Rows[i]["ConsumptionQty"] = TempQty.ToString();
                                     }
-                                    // The remaining need is set, not added to. Earlier
-                                    // TransactionQty values on this row are overwritten.
-                                    dt_batchStock.Rows[i]["TransactionQty"] = TempQty.ToString();
+                                    dt_batchStock.Rows[i]["TransactionQty"] = (AssignedQty + TempQty).ToString();
                                     break;
                                 }
                                 else

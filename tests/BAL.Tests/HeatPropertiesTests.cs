@@ -69,5 +69,17 @@ namespace BAL.Tests
             // 1.5 × 0.8232 = 1.2348, rounded to three decimals.
             Assert.Equal("1.235", readings.Rows[2]["Achieved"]);
         }
+
+        [Fact]
+        public void CalculateProperty_ReplacesOnlyWholeReadingNames()
+        {
+            // "C" is part of "CE".
+            DataTable readings = Readings("C", "3.4", "CE", "4.1", "X", "");
+            DataTable equations = TableBuilder.Make("equationName,equation", new object[] { "X", "{CE}-{C}" });
+
+            new HeatProperties().CalculateProperty(readings, 1, equations);
+
+            Assert.Equal("0.7", readings.Rows[2]["Achieved"]);
+        }
     }
 }

@@ -22,9 +22,9 @@ namespace BAL.Tests
                 new object[] { "9", "Melting Loss (Kg)", "25", "25" },
                 new object[] { "10", "Melting Loss %", "", "" },
                 new object[] { "11", "Power (kWh)", "300", "200" },
-                new object[] { "12", "Melting Loss per Ton", "", "" },
+                new object[] { "12", "Melting Loss (%)", "", "" },
                 new object[] { "13", "Spares", "1", "1" },
-                new object[] { "14", "Melting Loss for Ton", "10", "20" });
+                new object[] { "14", "Melting Loss Total (Kg)", "10", "20" });
 
             DataTable result = new ProductionSummary().ProductionSummary_GetTotal(dt);
 
@@ -36,8 +36,8 @@ namespace BAL.Tests
             // 700 good of 1000 melted.
             Assert.Equal("70", result.Rows[7]["Total"]);
             Assert.Equal("5", result.Rows[9]["Total"]);
-            // Row 13's 30 kg over 1000 kg melted, per ton.
-            Assert.Equal("30", result.Rows[11]["Total"]);
+            // Row 13's 30 kg over 1000 kg melted, as a percentage.
+            Assert.Equal("3", result.Rows[11]["Total"]);
             Assert.Equal("Spares", result.Rows[12]["Production"]);
         }
 

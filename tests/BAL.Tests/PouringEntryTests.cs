@@ -157,6 +157,22 @@ namespace BAL.Tests
         }
 
         [Fact]
+        public async Task PouringAddUpdate_UpdateWorksOutEachMoldsStockChangeOnce()
+        {
+            DataTable molds = MoldRows((Mold1, 5, CastingXml(("A1", CastingA, 2, 1.5, 2.0))));
+            DataTable moldTypeIdXml = new DataTable();
+            DataTable inserted = (await PouringAddUpdate(molds, false, new DataTable(), moldTypeIdXml)).Tables[0];
+
+            // The saved pour of 5 becomes 8: the stock takes the change of 3.
+            DataTable changed = MoldRows((Mold1, 8, CastingXml(("A1", CastingA, 2, 1.5, 2.0))));
+            changed.Rows[0]["OldPouredQtyForStock"] = "5";
+            await PouringAddUpdate(changed, true, inserted.Copy(), moldTypeIdXml);
+
+            Assert.Equal("5", changed.Rows[0]["OldPouredQty"]);
+            Assert.Equal("3", changed.Rows[0]["OldPouredQtyForStock"]);
+        }
+
+        [Fact]
         public async Task GetCastingWiseOrderTable_AddsAvailablePiecesPerCasting()
         {
             DataTable molds = MoldRows((Mold1, 5, CastingXml(("A1", CastingA, 2, 1, 1), ("B1", CastingB, 1, 1, 1))), (Mold2, 4, CastingXml(("A1", CastingA, 3, 1, 1))));
@@ -249,6 +265,12 @@ namespace BAL.Tests
             Assert.Equal("6", batches.Rows[0]["TransactionQty"]);
             Assert.Equal("6", batches.Rows[0]["ConsumptionQty"]);
             Assert.Equal("4", batches.Rows[1]["TransactionQty"]);
+
+            // 10 needed, 2 already on the first batch of 6: it takes 4 more, and the second 4.
+            existing = TableBuilder.Make("RawBatchId,BatchStock,TransactionQty",
+                new object[] { "1", "6", "2" }, new object[] { "2", "8", "" });
+            batches = await entry.AssignBatchQty(Guid.Parse(Item1), 10, 1, false, 2, existing);
+            Assert.Equal(new[] { "6", "4" }, batches.Rows.Cast<DataRow>().Select(r => r["TransactionQty"].ToString()));
             Assert.Null(await entry.AssignBatchQty(Guid.Parse(Item1), 10, 1, false, 2, null));
         }
 
@@ -280,6 +302,9 @@ namespace BAL.Tests
 
             Assert.Equal(new[] { "2", "3" }, kept.Rows.Cast<DataRow>().Select(r => r["RawBatchId"].ToString()).OrderBy(id => id));
             Assert.DoesNotContain("<BatchDetails>", await entry.RemoveZeroQtyData(BatchXml(("1", "6", "0", "0")), "BatchDetails"));
+            // A FIFO item's split leaves ConsumptionQty blank: its batch details are kept.
+            string fifo = BatchXml(("1", "6", "4", ""), ("2", "8", "0", ""));
+            Assert.Equal(fifo, await entry.RemoveZeroQtyData(fifo, "BatchDetails"));
         }
 
         private static DataTable BatchGrid(params (string batchNo, string casting)[] rows)
@@ -303,6 +328,20 @@ namespace BAL.Tests
             XElement casting = packed[1].Element("CastingInformation").Descendants("CastingInformationTable").Single();
             Assert.Equal("B1", (string)casting.Element("CastingCode"));
             Assert.Equal("13.5", (string)casting.Element("OKQtyWeight"));
+        }
+
+        [Fact]
+        public async Task BindTables_ReturnsTheStockErrorsAfterThePackedTables()
+        {
+            // Batch 1 gives 7 of its stock of 5, the split adds up to 7 of the consumed 10, and
+            // the item's stock of 3 is short.
+            DataTable boq = StockRows((Item1, "10", "3", BatchXml(("1", "5", "7", "7"))));
+            boq.Columns.Add("CastingID");
+            boq.Rows[0]["CastingID"] = CastingA;
+
+            DataSet ds = await entry.BindTables(boq, false, false, false, BatchGrid(("H1", "A1")), false, null, false, true, false, null, null, true);
+
+            Assert.Equal(new[] { "-11", "-12", "-13" }, ds.Tables[2].Rows.Cast<DataRow>().Select(r => r["MESSAGE"].ToString()));
         }
 
         [Fact]
