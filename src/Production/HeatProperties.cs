@@ -1,8 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Data;
-using System.Data.OleDb;
 
 namespace BAL.Production
 {
@@ -17,9 +15,8 @@ namespace BAL.Production
         /// <summary>
         /// function to calculate heat properties
         /// </summary>
-        public void CalculateProperty(System.Data.DataTable dtReading, int GridReading, System.Data.DataTable dtEquation)
+        public void CalculateProperty(DataTable dtReading, int GridReading, DataTable dtEquation)
         {
-            int Status = 0;
             try
             {
                 //remove the equations that have no matching reading
@@ -46,39 +43,29 @@ namespace BAL.Production
 
                 if (dtReading != null && dtReading.Rows.Count > 0 && dtEquation != null && dtEquation.Rows.Count > 0)
                 {
-                    double totalTarget = 0;
-                    double tempLb = 0;
-
-                    DataTable dt = dtReading;
                     // Committing pending changes first means the caller's table carries only the
                     // changes written below.
-                    if (dt != null) dt.AcceptChanges();
-                    int iCount = 0;
-                    if (dt != null) iCount = dt.Rows.Count;
-                    double[] t = new double[iCount];
+                    dtReading.AcceptChanges();
 
-                    List<string> strEval = new List<string>();
                     for (int i = 0; i < dtEquation.Rows.Count; i++)
                     {
                         string strName = dtEquation.Rows[i]["equationName"].ToString();
                         string strEquation = dtEquation.Rows[i]["equation"].ToString();
-                        for (int j = 0; j < dt.Rows.Count; j++)
+                        for (int j = 0; j < dtReading.Rows.Count; j++)
                         {
 
-                            string name = dt.Rows[j]["Name"].ToString();
+                            string name = dtReading.Rows[j]["Name"].ToString();
                             if (name == strName)
                             {
-                                totalTarget = totalTarget + System.Convert.ToDouble(0.000000000);
-
                                 // Only a name in its braces, such as {C}, is replaced, so a name
                                 // that is part of another name, or of a number already put in, is
                                 // left alone.
-                                for (int k = 0; k < dt.Rows.Count; k++)
+                                for (int k = 0; k < dtReading.Rows.Count; k++)
                                 {
-                                    string orgname = dt.Rows[k]["Name"].ToString();
+                                    string orgname = dtReading.Rows[k]["Name"].ToString();
                                     if (strEquation.Contains(orgname))
                                     {
-                                        string value = dt.Rows[k]["Achieved"].ToString();
+                                        string value = dtReading.Rows[k]["Achieved"].ToString();
                                         // An empty reading is treated as zero so the expression
                                         // still parses.
                                         if (value == "") value = "0.000";
@@ -102,19 +89,19 @@ namespace BAL.Production
                                     decimal calGr = Convert.ToDecimal(new DataTable().Compute(strEquation, null));
                                     // Rounded to three decimals, e.g. 1.23456 becomes 1.235.
                                     calGr = Math.Round(calGr, 3);
-                                    dt.Rows[j]["Achieved"] = calGr.ToString();
+                                    dtReading.Rows[j]["Achieved"] = calGr.ToString();
                                     
                                     if (GridReading == 1)
                                     {
-                                        dt.Rows[j]["IsReadOnly"] = "1";
+                                        dtReading.Rows[j]["IsReadOnly"] = "1";
                                     }
                                     else if (GridReading == 2)
                                     {
-                                        dt.Rows[j]["IsReadOnly"] = "1";
+                                        dtReading.Rows[j]["IsReadOnly"] = "1";
                                     }
                                     else
                                     {
-                                        dt.Rows[j]["IsReadOnly"] = "1";
+                                        dtReading.Rows[j]["IsReadOnly"] = "1";
                                     }
                                 }
                                 #endregion
@@ -122,18 +109,18 @@ namespace BAL.Production
                                 {
                                     // A failed evaluation stores "0" instead of surfacing the
                                     // error, so a bad equation shows as a zero value.
-                                    dt.Rows[j]["Achieved"] = "0";
+                                    dtReading.Rows[j]["Achieved"] = "0";
                                     if (GridReading == 1)
                                     {
-                                        dt.Rows[j]["IsReadOnly"] = "1";
+                                        dtReading.Rows[j]["IsReadOnly"] = "1";
                                     }
                                     else if (GridReading == 2)
                                     {
-                                        dt.Rows[j]["IsReadOnly"] = "1";
+                                        dtReading.Rows[j]["IsReadOnly"] = "1";
                                     }
                                     else
                                     {
-                                        dt.Rows[j]["IsReadOnly"] = "1";
+                                        dtReading.Rows[j]["IsReadOnly"] = "1";
                                     }
                                 }
                             }
@@ -145,10 +132,9 @@ namespace BAL.Production
             {
                 throw;
             }
-            Status = -1;
         }
         /// <summary>
-        /// function ta adjust th spectrodata
+        /// function to adjust the spectro data
         /// </summary>
         public DataTable ArrangeSpectroData(DataTable dtSpectro, DataTable dtElement)
         {
