@@ -141,8 +141,6 @@ namespace BAL.Production
                     }
                 }
 
-                List<int> QtyList = new List<int>();
-                QtyList.Add(ProductionQty); QtyList.Add(ActualProductionQtyForCore);
                 DataTable dtCore = DtTmpCore.Copy();
 
                 #region Code Changes for Core Box Consumption on Aug 07 2022
@@ -329,14 +327,6 @@ namespace BAL.Production
                 #region Code Added for TIssue Id 12526, TIssue 13475
 
                 DataTable dtBOQ = new DataTable();
-                bool coreStockNotExist = false;
-                bool Corevisible = false;
-                bool CoreConsumptionStatus = false;
-                bool IsFirstFifo = false;
-
-                DataTable dtMessage = new DataTable();
-                dtMessage.Columns.Add("CoreStockNotExist");
-                dtMessage.Columns.Add("Furnace");
 
                 #endregion TIssue Id 12526, TIssue 13475
 
@@ -723,7 +713,6 @@ namespace BAL.Production
                                 dr_batch["NetWeight"] = dt.Rows[j]["CastingNetWeight"].ToString();
                                 dr_batch["GrossWeight"] = dt.Rows[j]["GrossWeight"].ToString();
                                 dr_batch["ProdQnty"] = Convert.ToInt32(!(dgvitementry.Rows[i]["PouredQty"] != null && !(dgvitementry.Rows[i]["PouredQty"].ToString() == "")) ? 0 : dgvitementry.Rows[i]["PouredQty"]) * Convert.ToInt32(dt.Rows[j]["Cavity"].ToString());
-                                int TotalQtys = Convert.ToInt32(!(dgvitementry.Rows[i]["PouredQty"] != null && !(dgvitementry.Rows[i]["PouredQty"].ToString() == "")) ? 0 : dgvitementry.Rows[i]["PouredQty"]) * Convert.ToInt32(dt.Rows[j]["Cavity"].ToString());
                                 dr_batch["OkQnty"] = Convert.ToInt32(!(dgvitementry.Rows[i]["PouredQty"] != null && !(dgvitementry.Rows[i]["PouredQty"].ToString() == "")) ? 0 : dgvitementry.Rows[i]["PouredQty"]) * Convert.ToInt32(dt.Rows[j]["Cavity"].ToString());
                                 if (dt_batch.Columns.Contains("OkQtyprev")) dr_batch["OkQtyprev"] = 0;
                                 dr_batch["RejQnty"] = 0;
@@ -774,12 +763,6 @@ namespace BAL.Production
                                 }
 
                                 dt_batch.Rows.Add(dr_batch);
-
-                                //for Tissue Id 16540 
-                                if (dgvBatch == null || !(dgvBatch.Rows.Count > 0))
-                                {
-                                    IsFirstFifo = true;
-                                }
 
                                 dgvBatch = dt_batch.Copy();
                             }
@@ -854,13 +837,6 @@ namespace BAL.Production
 
                 if (IsUpdate)
                 {
-                    #region If dgvBatch is blank while Update then it will be Updated with dt_batch on 24 Apr 2023
-                    if (dgvBatch == null || !(dgvBatch.Rows.Count > 0))
-                    {
-                        IsFirstFifo = true;
-                    }
-                    #endregion
-
                     // On update the returned grid is always replaced with the freshly recalculated
                     // batch table.
                     dgvBatch = dt_batch.Copy();
@@ -886,14 +862,6 @@ namespace BAL.Production
                     }
                 }
                 #endregion
-
-                IsFirstFifo = true;
-
-                double TotalWeight = 0;
-                // The total is computed but not returned; only the four tables leave this method.
-                TotalWeight = await this.CalculateTotalGrossWt(dgvBatch);
-
-                string lnkGrossWt = TotalWeight.ToString("f3");
 
                 if (DtCastingWiseOrder == null)
                     DtCastingWiseOrder = new DataTable();
@@ -1474,7 +1442,6 @@ namespace BAL.Production
         {
             try
             {
-                bool refreshPage = false;
                 DataTable dtCorevisible = new DataTable();
                 // The rows are imported into a writable clone so that the computed columns can be
                 // set even when the source columns are read-only.
@@ -1683,7 +1650,6 @@ namespace BAL.Production
                 else
                 {
                     DataTable dtBatchStockEditData = new DataTable();
-                    DataTable dtbatchWiseStock = new DataTable();
 
                     if (itemBatchDetails != null && itemBatchDetails.Trim() != "")
                     {
@@ -1813,12 +1779,6 @@ namespace BAL.Production
 
                 #region Code For: Heat Code Table
                 DataTable dtHeatCodeDetails = new DataTable();
-
-                #endregion
-
-                #region Code For: Casting Wise Qty
-
-                bool OrderQtyMisMatch = false;
 
                 #endregion
 
@@ -2442,7 +2402,6 @@ namespace BAL.Production
         {
             try
             {
-                Guid purchaseItemId = _purchaseItemId;
                 DataTable dt_batchStock = new DataTable();
                 double batchstock = _batchstock;
                 if (batchstock != 0 || IsCoreProd)
