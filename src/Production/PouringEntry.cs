@@ -37,7 +37,7 @@ namespace BAL.Production
                 decimal TtlPourdQty = 0;
                 // A non-positive poured quantity leaves the total at zero, so every casting's OK
                 // quantity comes out as zero rather than negative.
-                if (!String.IsNullOrEmpty(Convert.ToString(pouredQty)) && Convert.ToDecimal(pouredQty) > 0) TtlPourdQty = Convert.ToDecimal(Convert.ToString(pouredQty));
+                if (pouredQty > 0) TtlPourdQty = pouredQty;
                 for (int j = 0; j < dgvCavityTmp.Rows.Count; j++)
                 {
                     bool IsEnter = false;
@@ -380,9 +380,7 @@ namespace BAL.Production
                 }
                 if (dtMoldTypeIdXML != null)
                 {
-                    if (dtMoldTypeIdXML.Columns.Count > 0)
-                    { }
-                    else
+                    if (dtMoldTypeIdXML.Columns.Count == 0)
                     {
                         dtMoldTypeIdXML.Columns.Add("CastingCode");
                         dtMoldTypeIdXML.Columns.Add("MoldTypeId");
@@ -509,7 +507,7 @@ namespace BAL.Production
                                         drMoldtypeIdXml1 = dtMoldTypeIdXML.Select("CastingCode = '" + dt.Rows[j]["CastingCode"].ToString() + "' and MoldTypeId = '" + dgvitementry.Rows[i]["MoldTypeId"].ToString() + "'");
                                         if (drMoldtypeIdXml1.Length != 0)
                                         {
-                                            foreach (DataRow row in drMoldtypeIdXml1.ToArray())
+                                            foreach (DataRow row in drMoldtypeIdXml1)
                                             {
                                                 if (dgvitementry.Rows[i]["PouredQty"] != null && dgvitementry.Rows[i]["PouredQty"].ToString() != "")
                                                     row["PourQty"] = dgvitementry.Rows[i]["PouredQty"].ToString(); else
@@ -571,9 +569,6 @@ namespace BAL.Production
                                     {
                                         dtMoldTypeIdXML.Merge(dtMoldtypeIdXml, true, MissingSchemaAction.Ignore);
                                     }
-
-                                    drMoldtypeIdXml1 = null;
-
                                 }
                             }
 
@@ -703,8 +698,8 @@ namespace BAL.Production
                                 dr_batch["BatchId"] = batchId;
                                 // The display date uses the current culture's month names, and the
                                 // DateTime copy is kept for later formatting.
-                                dr_batch["ProductionDate"] = Convert.ToDateTime(productiondate).ToString("dd MMM yyyy");
-                                dr_batch["ProductionDateTemp"] = Convert.ToDateTime(productiondate);
+                                dr_batch["ProductionDate"] = productiondate.ToString("dd MMM yyyy");
+                                dr_batch["ProductionDateTemp"] = productiondate;
                                 dr_batch["OperatorName"] = operatorName;
                                 dr_batch["HeatCode"] = heatCode;
                                 dr_batch["CustomerCode"] = customerCode;
@@ -994,7 +989,7 @@ namespace BAL.Production
                     }
                     // When every counted row has zero cavities the division is 0/0 and gives NaN,
                     // which is returned as "NaN".
-                    grossWt = Convert.ToDouble(totalgrossweight / Convert.ToDouble(countcavity));
+                    grossWt = totalgrossweight / countcavity;
                 }
             }
             catch (Exception)
@@ -1118,8 +1113,8 @@ namespace BAL.Production
                     DataRow v = dtPresentCore2.NewRow();
                     v["CoreBoxName"] = g.First().Field<string>("CoreBoxName");
                     v["CoreBoxID"] = g.First().Field<string>("CoreBoxID");
-                    v["Qty"] = g.First().Field<string>("Qty"); ;
-                    v["CoreperCasting"] = g.First().Field<string>("CoreperCasting"); ;
+                    v["Qty"] = g.First().Field<string>("Qty");
+                    v["CoreperCasting"] = g.First().Field<string>("CoreperCasting");
                     v["ViewQty"] = g.First().Field<string>("ViewQty");
                     v["Stock"] = g.First().Field<string>("Stock");
                     v["CoreConsumption"] = g.Sum(r =>
@@ -1644,7 +1639,7 @@ namespace BAL.Production
                 DataTable dtBatchDetails = new DataTable();
                 if (itemBatchDetails != null && itemBatchDetails.Trim() != "" && !BOQInsertOrEdit)
                 {
-                    dtBatchDetails = await this.BuildDataTableFromXml("", itemBatchDetails.ToString());
+                    dtBatchDetails = await this.BuildDataTableFromXml("", itemBatchDetails);
                     dtBatchStock = await AssignBatchQty(purchaseItemId, batchstock, PatternCastingPlantId, SandProductionModule, ItemInvMethod, dtBatchDetails);
                 }
                 else
@@ -1653,7 +1648,7 @@ namespace BAL.Production
 
                     if (itemBatchDetails != null && itemBatchDetails.Trim() != "")
                     {
-                        dtBatchStockEditData = await this.BuildDataTableFromXml("", itemBatchDetails.ToString());
+                        dtBatchStockEditData = await this.BuildDataTableFromXml("", itemBatchDetails);
                         dtBatchStock = dtBatchStockEditData.Copy();
 
                         double ConsumptionQty = batchstock;
@@ -2447,9 +2442,7 @@ namespace BAL.Production
                                 Temp -= Convert.ToDouble(dt_batchStock.Rows[i]["BatchStock"].ToString()) - AssignedQty;
                                 if (Temp <= 0)
                                 {
-                                    // The non-short-circuit & evaluates both operands, but the
-                                    // result is the same as &&.
-                                    if (MoldProduction == 1 & SandProductionModule)
+                                    if (MoldProduction == 1 && SandProductionModule)
                                     {
                                         dt_batchStock.Rows[i]["ConsumptionQty"] = TempQty.ToString();
                                     }
@@ -2463,7 +2456,7 @@ namespace BAL.Production
                                 }
                                 else
                                 {
-                                    if (MoldProduction == 1 & SandProductionModule)
+                                    if (MoldProduction == 1 && SandProductionModule)
                                     {
                                         dt_batchStock.Rows[i]["ConsumptionQty"] = dt_batchStock.Rows[i]["BatchStock"].ToString();
                                     }
