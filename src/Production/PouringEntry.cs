@@ -73,13 +73,13 @@ namespace BAL.Production
 
                     if (IsEnter)
                     {
-                        String TmpCast = Convert.ToString(dgvCavityTmp.Rows[j]["Cavity"]).Trim();
+                        String TmpCavity = Convert.ToString(dgvCavityTmp.Rows[j]["Cavity"]).Trim();
                         // A blank cavity counts as zero, which gives that casting an OK quantity
                         // of zero.
-                        if (TmpCast == "") TmpCast = "0";
+                        if (TmpCavity == "") TmpCavity = "0";
                         // Example: 10 pours with 4 cavities gives an OK quantity of 40.
-                        decimal TmpQQty = TtlPourdQty * Convert.ToDecimal(TmpCast);
-                        dr["OkQnty"] = TmpQQty;
+                        decimal TmpOkQty = TtlPourdQty * Convert.ToDecimal(TmpCavity);
+                        dr["OkQnty"] = TmpOkQty;
                         dtStoreCasting.Rows.Add(dr);
                     }
                 }
@@ -152,52 +152,52 @@ namespace BAL.Production
                     for (int row = 0; row < dtCore.Rows.Count; row++)
                     {
                         string sCoreBoxName = dtCore.Rows[row]["CoreBoxName"].ToString();
-                        string corbxid = dtCore.Rows[row]["CoreBoxID"].ToString();
+                        string sCoreBoxID = dtCore.Rows[row]["CoreBoxID"].ToString();
                         string sQty = dtCore.Rows[row]["Qty"].ToString();
                         string sCoreperCasting = dtCore.Rows[row]["CoreperCasting"].ToString();
                         string sViewQty = dtCore.Rows[row]["ViewQty"].ToString();
-                        string sstok = dtCore.Rows[row]["Stock"].ToString();
+                        string sStock = dtCore.Rows[row]["Stock"].ToString();
                         string sCoreConsumption = dtCore.Rows[row]["CoreConsumption"].ToString();
                         string sCoreConsumedQty = dtCore.Rows[row]["CoreConsumedQty"].ToString();
 
                         // The first row for each CoreBoxID supplies the name, Qty, stock and other
                         // descriptive values, and later rows only add to the consumption totals.
-                        if (!lstCoreid.Contains(corbxid))
+                        if (!lstCoreid.Contains(sCoreBoxID))
                         {
-                            lstCoreid.Add(corbxid);
+                            lstCoreid.Add(sCoreBoxID);
                             DataRow dr = dtTempCore.NewRow();
                             dr["CoreBoxName"] = sCoreBoxName;
-                            dr["CoreBoxID"] = corbxid;
+                            dr["CoreBoxID"] = sCoreBoxID;
                             dr["Qty"] = sQty;
                             dr["CoreperCasting"] = sCoreperCasting;
                             dr["ViewQty"] = sViewQty;
-                            dr["Stock"] = sstok;
+                            dr["Stock"] = sStock;
                             dr["CoreConsumption"] = sCoreConsumption;
                             dr["CoreConsumedQty"] = sCoreConsumedQty;
 
                             // The filter is built by string concatenation, so an id containing a
                             // quote breaks the expression.
-                            DataRow[] Rows = dtCore.Select("CoreBoxID = '" + corbxid + "'");
+                            DataRow[] Rows = dtCore.Select("CoreBoxID = '" + sCoreBoxID + "'");
                             if (Rows.Count() > 1)
                             {
-                                double FirstStock = 0, CunsmFirstStock = 0;
+                                double SumConsumption = 0, SumConsumedQty = 0;
                                 for (int rowUndr = 0; rowUndr < dtCore.Rows.Count; rowUndr++)
                                 {
-                                    string corbxidUndr = dtCore.Rows[rowUndr]["CoreBoxID"].ToString();
+                                    string sCoreBoxIDUndr = dtCore.Rows[rowUndr]["CoreBoxID"].ToString();
                                     // Blank consumption counts as zero so that rows with no
                                     // matching casting still sum.
-                                    double QtyUndr = Convert.ToDouble(dtCore.Rows[rowUndr]["CoreConsumption"].ToString() == "" ? "0" : dtCore.Rows[rowUndr]["CoreConsumption"].ToString());
-                                    double CunspQtyUndr = Convert.ToDouble(dtCore.Rows[rowUndr]["CoreConsumedQty"].ToString() == "" ? "0" : dtCore.Rows[rowUndr]["CoreConsumedQty"].ToString());
+                                    double ConsumptionUndr = Convert.ToDouble(dtCore.Rows[rowUndr]["CoreConsumption"].ToString() == "" ? "0" : dtCore.Rows[rowUndr]["CoreConsumption"].ToString());
+                                    double ConsumedQtyUndr = Convert.ToDouble(dtCore.Rows[rowUndr]["CoreConsumedQty"].ToString() == "" ? "0" : dtCore.Rows[rowUndr]["CoreConsumedQty"].ToString());
 
-                                    if (corbxidUndr == corbxid)
+                                    if (sCoreBoxIDUndr == sCoreBoxID)
                                     {
-                                        FirstStock += QtyUndr;
-                                        CunsmFirstStock += CunspQtyUndr;
+                                        SumConsumption += ConsumptionUndr;
+                                        SumConsumedQty += ConsumedQtyUndr;
                                         // The running sum is written on every matching row, so
                                         // after the loop the row holds the total across all
                                         // duplicates.
-                                        dr["CoreConsumption"] = FirstStock;
-                                        dr["CoreConsumedQty"] = CunsmFirstStock;
+                                        dr["CoreConsumption"] = SumConsumption;
+                                        dr["CoreConsumedQty"] = SumConsumedQty;
                                     }
                                 }
                             }
@@ -244,10 +244,10 @@ namespace BAL.Production
                 {
                     for (int row = 0; row < dataTablePass.Rows.Count; row++)
                     {
-                        String CorebxNameTmp = dataTablePass.Rows[row]["CoreBoxName"].ToString();
+                        String CoreBoxName = dataTablePass.Rows[row]["CoreBoxName"].ToString();
                         // Only the first row per core box name is copied, and the sums below cover
                         // every row with that name.
-                        if (!TmpReturnRecord.Select("CoreBoxName = '" + CorebxNameTmp + "'").Any())
+                        if (!TmpReturnRecord.Select("CoreBoxName = '" + CoreBoxName + "'").Any())
                         {
                             DataRow newRow = TmpReturnRecord.NewRow();
                             for (int cols = 0; cols < dataTablePass.Columns.Count; cols++)
@@ -257,21 +257,21 @@ namespace BAL.Production
 
                             // CopyToDataTable is safe here because the current row itself always
                             // matches the filter.
-                            DataTable DtSumCal = dataTablePass.Select("CoreBoxName = '" + CorebxNameTmp + "'").CopyToDataTable();
-                            int SumCons = 0, SumConed = 0;
+                            DataTable DtSumCal = dataTablePass.Select("CoreBoxName = '" + CoreBoxName + "'").CopyToDataTable();
+                            int SumConsumption = 0, SumConsumedQty = 0;
                             if (DtSumCal != null && DtSumCal.Rows.Count > 0)
                             {
                                 for (int frow = 0; frow < DtSumCal.Rows.Count; frow++)
                                 {
                                     // Convert.ToInt32 rejects decimal text. Values produced by
                                     // Math.Ceiling stringify as whole numbers, so they pass.
-                                    if (DtSumCal.Columns.Contains("CoreConsumption") && DtSumCal.Rows[frow]["CoreConsumption"] != null && DtSumCal.Rows[frow]["CoreConsumption"].ToString() != "") SumCons += Convert.ToInt32(DtSumCal.Rows[frow]["CoreConsumption"].ToString());
-                                    if (DtSumCal.Columns.Contains("CoreConsumedQty") && DtSumCal.Rows[frow]["CoreConsumedQty"] != null && DtSumCal.Rows[frow]["CoreConsumedQty"].ToString() != "") SumConed += Convert.ToInt32(DtSumCal.Rows[frow]["CoreConsumedQty"].ToString());
+                                    if (DtSumCal.Columns.Contains("CoreConsumption") && DtSumCal.Rows[frow]["CoreConsumption"] != null && DtSumCal.Rows[frow]["CoreConsumption"].ToString() != "") SumConsumption += Convert.ToInt32(DtSumCal.Rows[frow]["CoreConsumption"].ToString());
+                                    if (DtSumCal.Columns.Contains("CoreConsumedQty") && DtSumCal.Rows[frow]["CoreConsumedQty"] != null && DtSumCal.Rows[frow]["CoreConsumedQty"].ToString() != "") SumConsumedQty += Convert.ToInt32(DtSumCal.Rows[frow]["CoreConsumedQty"].ToString());
                                 }
                             }
 
-                            newRow["CoreConsumption"] = SumCons;
-                            newRow["CoreConsumedQty"] = SumConed;
+                            newRow["CoreConsumption"] = SumConsumption;
+                            newRow["CoreConsumedQty"] = SumConsumedQty;
 
                             // A blank CastingId or PatternId is replaced with the empty GUID, so
                             // consumers that parse GUIDs get a valid value.
@@ -309,14 +309,14 @@ namespace BAL.Production
                 // change.
                 if (!dtMoldTypeIdXML.IsNullOrEmpty())
                 {
-                    DataRow[] drMoldtypeIdXml2 = dtMoldTypeIdXML.Select("CastingCode = '" + CastingCode + "'");
-                    for (int k = 0; k < drMoldtypeIdXml2.Length; k++)
+                    DataRow[] drSavedMoldTypeIds = dtMoldTypeIdXML.Select("CastingCode = '" + CastingCode + "'");
+                    for (int k = 0; k < drSavedMoldTypeIds.Length; k++)
                     {
                         for (int J = 0; J < dgvitementry.Rows.Count; J++)
                         {
-                            if (drMoldtypeIdXml2[k]["MoldTypeId"].ToString() == dgvitementry.Rows[J]["MoldTypeId"].ToString())
+                            if (drSavedMoldTypeIds[k]["MoldTypeId"].ToString() == dgvitementry.Rows[J]["MoldTypeId"].ToString())
                             {
-                                dgvitementry.Rows[J]["OldPouredQty"] = drMoldtypeIdXml2[k]["PourQty"];
+                                dgvitementry.Rows[J]["OldPouredQty"] = drSavedMoldTypeIds[k]["PourQty"];
                                 ChangeOldPouredQtyForStock(J, true, dgvitementry, IsUpdate);
                             }
                         }
@@ -462,52 +462,52 @@ namespace BAL.Production
                         int Count = 0;
 
                         {
-                            DataTable dtMoldtypeIdXml = new DataTable();
-                            dtMoldtypeIdXml.Columns.Add("MoldTypeId");
-                            dtMoldtypeIdXml.Columns.Add("PourQty");
-                            dtMoldtypeIdXml.Columns.Add("CastingCode");
-                            dtMoldtypeIdXml.Columns.Add("BatchNo");
-                            dtMoldtypeIdXml.Columns.Add("BatchId");
-                            dtMoldtypeIdXml.Columns.Add("MatchPlateId");
-                            dtMoldtypeIdXml.Columns.Add("JobCardID");
-                            dtMoldtypeIdXml.Columns.Add("Type_Id", typeof(System.Guid));
-                            DataRow drMoldtypeIdXml = dtMoldtypeIdXml.NewRow();
+                            DataTable dtNewMoldTypeId = new DataTable();
+                            dtNewMoldTypeId.Columns.Add("MoldTypeId");
+                            dtNewMoldTypeId.Columns.Add("PourQty");
+                            dtNewMoldTypeId.Columns.Add("CastingCode");
+                            dtNewMoldTypeId.Columns.Add("BatchNo");
+                            dtNewMoldTypeId.Columns.Add("BatchId");
+                            dtNewMoldTypeId.Columns.Add("MatchPlateId");
+                            dtNewMoldTypeId.Columns.Add("JobCardID");
+                            dtNewMoldTypeId.Columns.Add("Type_Id", typeof(System.Guid));
+                            DataRow drNewMoldTypeId = dtNewMoldTypeId.NewRow();
 
-                            drMoldtypeIdXml["MoldTypeId"] = dgvitementry.Rows[i]["MoldTypeId"].ToString();
+                            drNewMoldTypeId["MoldTypeId"] = dgvitementry.Rows[i]["MoldTypeId"].ToString();
                             // A blank poured quantity is stored as 0. Convert.ToInt32 throws on
                             // decimal text.
                             if (dgvitementry.Rows[i]["PouredQty"] != null && dgvitementry.Rows[i]["PouredQty"].ToString() != "")
-                                drMoldtypeIdXml["PourQty"] = Convert.ToInt32(dgvitementry.Rows[i]["PouredQty"]); else
-                                drMoldtypeIdXml["PourQty"] = 0;
-                            drMoldtypeIdXml["CastingCode"] = dt.Rows[j]["CastingCode"].ToString();
-                            drMoldtypeIdXml["BatchNo"] = batchName;
-                            drMoldtypeIdXml["BatchId"] = batchId;
+                                drNewMoldTypeId["PourQty"] = Convert.ToInt32(dgvitementry.Rows[i]["PouredQty"]); else
+                                drNewMoldTypeId["PourQty"] = 0;
+                            drNewMoldTypeId["CastingCode"] = dt.Rows[j]["CastingCode"].ToString();
+                            drNewMoldTypeId["BatchNo"] = batchName;
+                            drNewMoldTypeId["BatchId"] = batchId;
                             if (dgvitementry.Rows[i]["MatchPlateId"] != null && dgvitementry.Rows[i]["MatchPlateId"].ToString() != string.Empty)
-                                drMoldtypeIdXml["MatchPlateId"] = dgvitementry.Rows[i]["MatchPlateId"].ToString();
+                                drNewMoldTypeId["MatchPlateId"] = dgvitementry.Rows[i]["MatchPlateId"].ToString();
                             if (dgvitementry.Rows[i]["JobCardID"] != null && dgvitementry.Rows[i]["JobCardID"].ToString() != string.Empty)
-                                drMoldtypeIdXml["JobCardID"] = dgvitementry.Rows[i]["JobCardID"].ToString();
-                            drMoldtypeIdXml["Type_Id"] = dgvitementry.Rows[i]["Type_Id"];
-                            dtMoldtypeIdXml.Rows.Add(drMoldtypeIdXml);
+                                drNewMoldTypeId["JobCardID"] = dgvitementry.Rows[i]["JobCardID"].ToString();
+                            drNewMoldTypeId["Type_Id"] = dgvitementry.Rows[i]["Type_Id"];
+                            dtNewMoldTypeId.Rows.Add(drNewMoldTypeId);
 
                             {
                                 if (!IsUpdate)
                                 {
                                     // On insert, Merge with preserveChanges appends the new row,
                                     // since the scratch table has no primary key to match against.
-                                    dtMoldTypeIdXML.Merge(dtMoldtypeIdXml, true, MissingSchemaAction.Ignore);
+                                    dtMoldTypeIdXML.Merge(dtNewMoldTypeId, true, MissingSchemaAction.Ignore);
                                 }
                                 else
                                 {
-                                    DataRow[] drMoldtypeIdXml1 = null;
+                                    DataRow[] drExistingMoldTypeIds = null;
                                     if (!dtMoldTypeIdXML.IsNullOrEmpty())
                                     {
                                         // On update an existing CastingCode and MoldTypeId pair is
                                         // overwritten in place, so repeated saves do not stack
                                         // pour rows.
-                                        drMoldtypeIdXml1 = dtMoldTypeIdXML.Select("CastingCode = '" + dt.Rows[j]["CastingCode"].ToString() + "' and MoldTypeId = '" + dgvitementry.Rows[i]["MoldTypeId"].ToString() + "'");
-                                        if (drMoldtypeIdXml1.Length != 0)
+                                        drExistingMoldTypeIds = dtMoldTypeIdXML.Select("CastingCode = '" + dt.Rows[j]["CastingCode"].ToString() + "' and MoldTypeId = '" + dgvitementry.Rows[i]["MoldTypeId"].ToString() + "'");
+                                        if (drExistingMoldTypeIds.Length != 0)
                                         {
-                                            foreach (DataRow row in drMoldtypeIdXml1)
+                                            foreach (DataRow row in drExistingMoldTypeIds)
                                             {
                                                 if (dgvitementry.Rows[i]["PouredQty"] != null && dgvitementry.Rows[i]["PouredQty"].ToString() != "")
                                                     row["PourQty"] = dgvitementry.Rows[i]["PouredQty"].ToString(); else
@@ -518,56 +518,56 @@ namespace BAL.Production
                                         {
                                             // Index of the row about to be added, so the column
                                             // loop below can address it.
-                                            int roescount = dtMoldTypeIdXML.Rows.Count;
+                                            int newRowIndex = dtMoldTypeIdXML.Rows.Count;
                                             dtMoldTypeIdXML.Rows.Add();
-                                            for (int Colmm = 0; Colmm < dtMoldTypeIdXML.Columns.Count; Colmm++)
+                                            for (int col = 0; col < dtMoldTypeIdXML.Columns.Count; col++)
                                             {
-                                                String Columnnam = dtMoldTypeIdXML.Columns[Colmm].ToString();
-                                                Columnnam = Columnnam.ToLower();
+                                                String columnName = dtMoldTypeIdXML.Columns[col].ToString();
+                                                columnName = columnName.ToLower();
                                                 // Columns are matched by lowercase substring. Any
                                                 // column whose name contains "pour" receives the
                                                 // poured quantity.
-                                                if (Columnnam.Contains("castingcode"))
+                                                if (columnName.Contains("castingcode"))
                                                 {
                                                     if (dt.Columns.Contains("CastingCode"))
-                                                        dtMoldTypeIdXML.Rows[roescount][Colmm] = dt.Rows[j]["CastingCode"].ToString();
+                                                        dtMoldTypeIdXML.Rows[newRowIndex][col] = dt.Rows[j]["CastingCode"].ToString();
                                                 }
-                                                if (Columnnam.Contains("moldtypeid"))
+                                                if (columnName.Contains("moldtypeid"))
                                                 {
                                                     if (dgvitementry.Columns.Contains("MoldTypeId"))
-                                                        dtMoldTypeIdXML.Rows[roescount][Colmm] = dgvitementry.Rows[i]["MoldTypeId"].ToString();
+                                                        dtMoldTypeIdXML.Rows[newRowIndex][col] = dgvitementry.Rows[i]["MoldTypeId"].ToString();
                                                 }
-                                                if (Columnnam.Contains("type_id"))
+                                                if (columnName.Contains("type_id"))
                                                 {
                                                     if (dgvitementry.Columns.Contains("Type_Id"))
-                                                        dtMoldTypeIdXML.Rows[roescount][Colmm] = dgvitementry.Rows[i]["Type_Id"];
+                                                        dtMoldTypeIdXML.Rows[newRowIndex][col] = dgvitementry.Rows[i]["Type_Id"];
                                                 }
-                                                if (Columnnam.Contains("pour"))
+                                                if (columnName.Contains("pour"))
                                                 {
                                                     if (dgvitementry.Columns.Contains("PouredQty"))
-                                                        dtMoldTypeIdXML.Rows[roescount][Colmm] = Convert.ToInt32(dgvitementry.Rows[i]["PouredQty"]);
+                                                        dtMoldTypeIdXML.Rows[newRowIndex][col] = Convert.ToInt32(dgvitementry.Rows[i]["PouredQty"]);
                                                 }
-                                                if (Columnnam.Contains("matchplateid"))
+                                                if (columnName.Contains("matchplateid"))
                                                 {
                                                     if (dgvitementry.Columns.Contains("MatchPlateId"))
-                                                        dtMoldTypeIdXML.Rows[roescount][Colmm] = dgvitementry.Rows[i]["MatchPlateId"] != null ? dgvitementry.Rows[i]["MatchPlateId"].ToString() : Guid.Empty.ToString();
+                                                        dtMoldTypeIdXML.Rows[newRowIndex][col] = dgvitementry.Rows[i]["MatchPlateId"] != null ? dgvitementry.Rows[i]["MatchPlateId"].ToString() : Guid.Empty.ToString();
                                                 }
                                                 // A column named like "heatno" is also treated as
                                                 // the batch number.
-                                                if (Columnnam.Contains("batchno") || Columnnam.Contains("heatno"))
+                                                if (columnName.Contains("batchno") || columnName.Contains("heatno"))
                                                 {
-                                                    dtMoldTypeIdXML.Rows[roescount][Colmm] = batchName;
+                                                    dtMoldTypeIdXML.Rows[newRowIndex][col] = batchName;
                                                 }
-                                                if (Columnnam.Contains("batchid"))
+                                                if (columnName.Contains("batchid"))
                                                 {
-                                                    dtMoldTypeIdXML.Rows[roescount][Colmm] = batchId;
+                                                    dtMoldTypeIdXML.Rows[newRowIndex][col] = batchId;
                                                 }
                                             }
                                         }
                                     }
                                     else
                                     {
-                                        dtMoldTypeIdXML.Merge(dtMoldtypeIdXml, true, MissingSchemaAction.Ignore);
+                                        dtMoldTypeIdXML.Merge(dtNewMoldTypeId, true, MissingSchemaAction.Ignore);
                                     }
                                 }
                             }
@@ -943,8 +943,8 @@ namespace BAL.Production
                         dt.Columns.Add("GrossWeight");
                         dt.Columns.Add("PatternId");
                         XmlDocument xml = new XmlDocument();
-                        String Pour = dgvitementry.Rows[i]["CastingDetails"].ToString();
-                        xml = GetParsedXML(Pour, xml);
+                        String rawXml = dgvitementry.Rows[i]["CastingDetails"].ToString();
+                        xml = GetParsedXML(rawXml, xml);
                         XmlNodeList xnList = xml.SelectNodes("/DocumentElement/CastingDetails");
 
                         foreach (XmlNode xn in xnList)
@@ -1036,25 +1036,25 @@ namespace BAL.Production
                         dtMoldWiseCoreOld1.ImportRow(dr);
                     }
 
-                    String Moldidd = "";
+                    String MoldIds = "";
                     for (int row = 0; row < dgvitementry.Rows.Count; row++)
                     {
                         // A non-empty MoldTypeId that is not a GUID makes Guid.Parse throw.
                         if (dgvitementry.Columns.Contains("MoldTypeId") && !String.IsNullOrEmpty(Convert.ToString(dgvitementry.Rows[row]["MoldTypeId"])) && Guid.Parse(dgvitementry.Rows[row]["MoldTypeId"].ToString()) != Guid.Empty)
                         {
-                            if (Moldidd == "") Moldidd = "'" + dgvitementry.Rows[row]["MoldTypeId"].ToString() + "'";
-                            else Moldidd = Moldidd + ", '" + dgvitementry.Rows[row]["MoldTypeId"].ToString() + "'";
+                            if (MoldIds == "") MoldIds = "'" + dgvitementry.Rows[row]["MoldTypeId"].ToString() + "'";
+                            else MoldIds = MoldIds + ", '" + dgvitementry.Rows[row]["MoldTypeId"].ToString() + "'";
                         }
                     }
 
-                    if (Moldidd != "" && dtMoldWiseCoreOld != null)
+                    if (MoldIds != "" && dtMoldWiseCoreOld != null)
                     {
                         DataTable dtOldMoldWiseCoreAll = dtMoldWiseCoreOld1.Copy();
                         // Old rows for molds still present are excluded, because the present rows
                         // replace them.
-                        if (dtOldMoldWiseCoreAll != null && dtOldMoldWiseCoreAll.Rows.Count > 0 && dtOldMoldWiseCoreAll.Select("MoldTypeId Not in (" + Moldidd + ")").Any())
+                        if (dtOldMoldWiseCoreAll != null && dtOldMoldWiseCoreAll.Rows.Count > 0 && dtOldMoldWiseCoreAll.Select("MoldTypeId Not in (" + MoldIds + ")").Any())
                         {
-                            dtPresentCore1 = dtOldMoldWiseCoreAll.Select("MoldTypeId Not in (" + Moldidd + ")").CopyToDataTable();
+                            dtPresentCore1 = dtOldMoldWiseCoreAll.Select("MoldTypeId Not in (" + MoldIds + ")").CopyToDataTable();
                         }
                         else dtPresentCore1 = null;
                     }
@@ -1178,8 +1178,8 @@ namespace BAL.Production
                         dt.Columns.Add("PatternId");
 
                         XmlDocument xml = new XmlDocument();
-                        String PourXml = dgvitementry.Rows[i]["CastingDetails"].ToString();
-                        xml = GetParsedXML(PourXml, xml);
+                        String rawXml = dgvitementry.Rows[i]["CastingDetails"].ToString();
+                        xml = GetParsedXML(rawXml, xml);
                         XmlNodeList xnList = xml.SelectNodes("/DocumentElement/CastingDetails");
                         foreach (XmlNode xn in xnList)
                         {
@@ -1998,7 +1998,7 @@ namespace BAL.Production
                         }
 
                         Int32 SrNo = Convert.ToInt32(dtItemsTemp.Rows[j]["SRNo"].ToString());
-                        Guid CastindID = Guid.Parse(dtItemsTemp.Rows[j]["CastingID"].ToString());
+                        Guid CastingId = Guid.Parse(dtItemsTemp.Rows[j]["CastingID"].ToString());
 
                         dtItems.Rows[j]["HeatCode"] = dtItemsTemp.Rows[j]["HeatCode"].ToString();
                         dtItems.Rows[j]["CustomerCode"] = dtItemsTemp.Rows[j]["CustomerCode"].ToString();
@@ -2035,7 +2035,7 @@ namespace BAL.Production
                         if (dtRejection.Columns.Contains("KnockoutID") && dtItems.Rows[j]["KnockoutID"] != null && dtItems.Rows[j]["KnockoutID"].ToString() != "")
                             dr = dtRejection.Select("KnockoutID ='" + dtItems.Rows[j]["KnockoutID"].ToString() + "'");
                         else
-                            dr = dtRejection.Select("Casting_Id ='" + CastindID.ToString() + "'" + " AND SerialNo = " + SrNo.ToString());
+                            dr = dtRejection.Select("Casting_Id ='" + CastingId.ToString() + "'" + " AND SerialNo = " + SrNo.ToString());
 
                         if (dr.Length != 0)
                         {
