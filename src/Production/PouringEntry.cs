@@ -1628,7 +1628,7 @@ namespace BAL.Production
             try
             {
                 Guid purchaseItemId = Guid.Parse(dt.Rows[i]["purchaseItemId"].ToString());
-                double batchstock = Convert.ToDouble(dt.Rows[i]["Consumption"].ToString());
+                double RequiredQty = Convert.ToDouble(dt.Rows[i]["Consumption"].ToString());
                 Guid BOQConsumptionID = System.Guid.Empty;
                 if (dt.Columns.Contains("BOQConsumptionID") && dt.Rows[i]["BOQConsumptionID"] != null && dt.Rows[i]["BOQConsumptionID"].ToString() != string.Empty)
                     BOQConsumptionID = Guid.Parse(dt.Rows[i]["BOQConsumptionID"].ToString());
@@ -1640,7 +1640,7 @@ namespace BAL.Production
                 if (itemBatchDetails != null && itemBatchDetails.Trim() != "" && !BOQInsertOrEdit)
                 {
                     dtBatchDetails = await this.BuildDataTableFromXml("", itemBatchDetails);
-                    dtBatchStock = await AssignBatchQty(purchaseItemId, batchstock, PatternCastingPlantId, SandProductionModule, ItemInvMethod, dtBatchDetails);
+                    dtBatchStock = await AssignBatchQty(purchaseItemId, RequiredQty, PatternCastingPlantId, SandProductionModule, ItemInvMethod, dtBatchDetails);
                 }
                 else
                 {
@@ -1651,9 +1651,8 @@ namespace BAL.Production
                         dtBatchStockEditData = await this.BuildDataTableFromXml("", itemBatchDetails);
                         dtBatchStock = dtBatchStockEditData.Copy();
 
-                        double ConsumptionQty = batchstock;
-                        double Temp = batchstock;
-                        double TempQty = 0;
+                        double RemainingQty = RequiredQty;
+                        double NeededQty = 0;
                         if (dtBatchStock != null && dtBatchStock.Rows.Count > 0)
                         {
                             if (!dtBatchStock.Columns.Contains("ConsumptionQty")) dtBatchStock.Columns.Add("ConsumptionQty");
@@ -1670,19 +1669,19 @@ namespace BAL.Production
                                 }
                                 for (int j = 0; j < dtBatchStock.Rows.Count; j++)
                                 {
-                                    if (dtBatchStock.Rows[j]["BatchStock"].ToString() != "" && ConsumptionQty > 0)
+                                    if (dtBatchStock.Rows[j]["BatchStock"].ToString() != "" && RequiredQty > 0)
                                     {
-                                        TempQty = Temp;
+                                        NeededQty = RemainingQty;
                                         // Batches are used in the order they appear. Each batch
                                         // takes up to its own stock until the remainder reaches
                                         // zero. Example: a need of 10 over stocks 6 and 8 assigns
                                         // 6 and then 4.
-                                        Temp -= Convert.ToDouble(dtBatchStock.Rows[j]["BatchStock"].ToString());
-                                        if (Temp <= 0)
+                                        RemainingQty -= Convert.ToDouble(dtBatchStock.Rows[j]["BatchStock"].ToString());
+                                        if (RemainingQty <= 0)
                                         {
                                             if (ItemInvMethod != (int)InventoryMethod.FIFO)
-                                                dtBatchStock.Rows[j]["ConsumptionQty"] = TempQty.ToString();
-                                            dtBatchStock.Rows[j]["TransactionQty"] = (Convert.ToDouble(dtBatchStock.Rows[j]["TransactionQty"].ToString()) + TempQty).ToString();
+                                                dtBatchStock.Rows[j]["ConsumptionQty"] = NeededQty.ToString();
+                                            dtBatchStock.Rows[j]["TransactionQty"] = (Convert.ToDouble(dtBatchStock.Rows[j]["TransactionQty"].ToString()) + NeededQty).ToString();
                                             break;
                                         }
                                         else
@@ -2398,8 +2397,8 @@ namespace BAL.Production
             try
             {
                 DataTable dt_batchStock = new DataTable();
-                double batchstock = _batchstock;
-                if (batchstock != 0 || IsCoreProd)
+                double RequiredQty = _batchstock;
+                if (RequiredQty != 0 || IsCoreProd)
                 {
                     // Throws when ExistdtBatchStock is null and the requirement is non-zero. The
                     // throw is caught and returns null.
@@ -2407,7 +2406,7 @@ namespace BAL.Production
                     double AssignedTransactionQty = ExistdtBatchStock.AsEnumerable().Sum(x => Convert.ToDouble(String.IsNullOrEmpty(x.Field<string>("TransactionQty")) ? "0" : x.Field<string>("TransactionQty")));
                     // Example: a need of 10 with 4 already assigned leaves 6 to spread over the
                     // batches.
-                    batchstock -= AssignedTransactionQty;
+                    RequiredQty -= AssignedTransactionQty;
                     if (IsPatternProduction && dtRawBatchDet != null)
                     {
                         if (dtRawBatchDet.Rows.Count > 0)
@@ -2425,33 +2424,32 @@ namespace BAL.Production
                         }
                     }
 
-                    double ConsumptionQty = batchstock;
-                    double Temp = batchstock;
-                    double TempQty = 0;
+                    double RemainingQty = RequiredQty;
+                    double NeededQty = 0;
                     if (dt_batchStock != null && dt_batchStock.Rows.Count > 0)
                     {
                         if (!dt_batchStock.Columns.Contains("ConsumptionQty")) dt_batchStock.Columns.Add("ConsumptionQty");
                         for (int i = 0; i < dt_batchStock.Rows.Count; i++)
                         {
-                            if (dt_batchStock.Rows[i]["BatchStock"].ToString() != "" && ConsumptionQty > 0)
+                            if (dt_batchStock.Rows[i]["BatchStock"].ToString() != "" && RequiredQty > 0)
                             {
                                 // What this batch already gives is taken off its stock, and the
                                 // remaining need is added to it.
                                 double AssignedQty = Convert.ToDouble(String.IsNullOrEmpty(Convert.ToString(dt_batchStock.Rows[i]["TransactionQty"])) ? "0" : dt_batchStock.Rows[i]["TransactionQty"].ToString());
-                                TempQty = Temp;
-                                Temp -= Convert.ToDouble(dt_batchStock.Rows[i]["BatchStock"].ToString()) - AssignedQty;
-                                if (Temp <= 0)
+                                NeededQty = RemainingQty;
+                                RemainingQty -= Convert.ToDouble(dt_batchStock.Rows[i]["BatchStock"].ToString()) - AssignedQty;
+                                if (RemainingQty <= 0)
                                 {
                                     if (MoldProduction == 1 && SandProductionModule)
                                     {
-                                        dt_batchStock.Rows[i]["ConsumptionQty"] = TempQty.ToString();
+                                        dt_batchStock.Rows[i]["ConsumptionQty"] = NeededQty.ToString();
                                     }
                                     else
                                     {
                                         if (ItemInvMethod != (int)InventoryMethod.FIFO)
-                                            dt_batchStock.Rows[i]["ConsumptionQty"] = TempQty.ToString();
+                                            dt_batchStock.Rows[i]["ConsumptionQty"] = NeededQty.ToString();
                                     }
-                                    dt_batchStock.Rows[i]["TransactionQty"] = (AssignedQty + TempQty).ToString();
+                                    dt_batchStock.Rows[i]["TransactionQty"] = (AssignedQty + NeededQty).ToString();
                                     break;
                                 }
                                 else
