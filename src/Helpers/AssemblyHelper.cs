@@ -16,8 +16,8 @@ namespace BAL.Helpers
         /// </summary>
         public static string GetAssemblyAttribute<T>(Func<T, string> value) where T : Attribute
         {
-            T attribure = (T)Attribute.GetCustomAttribute(Assembly.GetEntryAssembly(), typeof(T));
-            return value.Invoke(attribure);
+            T attribute = (T)Attribute.GetCustomAttribute(Assembly.GetEntryAssembly(), typeof(T));
+            return value.Invoke(attribute);
         }
     }
 }

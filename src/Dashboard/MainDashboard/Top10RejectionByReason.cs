@@ -44,32 +44,32 @@ namespace BAL.Dashboard.MainDashboard
                     // result is nine rows plus "Others" = 10.
                     if (dt.Rows.Count > 10)
                     {
-                        int numberOfRowsToDelete = 9;
-                        double totalweight = 0;
+                        int numberOfRowsToKeep = 9;
+                        double othersWeight = 0;
                         double Percentage = 0;
                         DataTable dtX = dt.Copy();
                         // Removing at index 9 repeatedly drops every row after the ninth.
-                        while (dtX.Rows.Count != numberOfRowsToDelete)
+                        while (dtX.Rows.Count != numberOfRowsToKeep)
                         {
-                            dtX.Rows.RemoveAt(numberOfRowsToDelete);
+                            dtX.Rows.RemoveAt(numberOfRowsToKeep);
                         }
                         if (dtX != null) dtX.AcceptChanges();
-                        for (int i = numberOfRowsToDelete; i < dt.Rows.Count; i++)
+                        for (int i = numberOfRowsToKeep; i < dt.Rows.Count; i++)
                         {
                             // Sums rows 10 onward, the same rows just removed from the copy.
-                            totalweight = totalweight + Convert.ToDouble(dt.Rows[i]["Weight"].ToString().Trim() == "" ? "0" : dt.Rows[i]["Weight"].ToString().Trim());
+                            othersWeight = othersWeight + Convert.ToDouble(dt.Rows[i]["Weight"].ToString().Trim() == "" ? "0" : dt.Rows[i]["Weight"].ToString().Trim());
                         }
                         double TotalWeight = Convert.ToDouble(TotalPartRejW.Replace("kg", "").Trim() == "" ? "0" : TotalPartRejW.Replace("kg", "").Trim());
-                        if (totalweight != 0)
+                        if (othersWeight != 0)
                         {
                             // This is the Others share of the total, not a running cumulative
                             // value. Example: total 200 kg and Others 50 kg give 25.00. When
                             // Others weighs 0, the division is skipped and it stays 0.
-                            Percentage = (totalweight / TotalWeight) * 100;
+                            Percentage = (othersWeight / TotalWeight) * 100;
                         }
                         DataRow drw = dtX.NewRow();
                         drw["Reason"] = "Others";
-                        drw["Weight"] = totalweight;
+                        drw["Weight"] = othersWeight;
                         // CumP receives text with two decimals, so the column must accept a
                         // string.
                         drw["CumP"] = Percentage.ToString("0.00");

@@ -12,11 +12,9 @@ namespace BAL.Forms.Planning
         /// running Lvl3, then Lvl2 on Lvl3's result, then Lvl1 on Lvl2's result, and returns it in
         /// each row's BatchStartDate column. Every column must convert, or Convert throws.
         /// </summary>
-        public DataTable PendingOrderForPlanning(System.Data.DataTable dt, DataTable dtHolidays,string CompWeekOffDay)
+        public DataTable PendingOrderForPlanning(DataTable dt, DataTable dtHolidays,string CompWeekOffDay)
         {
-            List<CastScheduleOrderMst> IR = new List<CastScheduleOrderMst>();
-            
-            IR = dt.Rows.Cast<DataRow>().Select(dr => new CastScheduleOrderMst
+            List<CastScheduleOrderMst> orders = dt.Rows.Cast<DataRow>().Select(dr => new CastScheduleOrderMst
             {
                 CastScheduleOrderMstId = Convert.ToInt64(dr["CastScheduleOrderMstId"]),
                 ScrptBatchStartDate = Convert.ToDateTime(Convert.ToString(dr["ScrptBatchStartDate"])),
@@ -26,7 +24,7 @@ namespace BAL.Forms.Planning
             }).ToList();
             
             if (!dt.Columns.Contains("BatchStartDate")) dt.Columns.Add("BatchStartDate", typeof(DateTime));
-            for (int i = 0; i < IR.Count; i++) dt.Rows[i]["BatchStartDate"] = IR[i].BatchStartDate;
+            for (int i = 0; i < orders.Count; i++) dt.Rows[i]["BatchStartDate"] = orders[i].BatchStartDate;
             return dt;
         }
 
@@ -67,10 +65,10 @@ namespace BAL.Forms.Planning
             {
                 // HoliDateTime must be a non-null DateTime, or Field<DateTime> throws. A holiday
                 // on the commit date itself is excluded.
-                var holidateDate = dtHolidays.AsEnumerable().Where(x => x.Field<DateTime>("HoliDateTime") < IntCommitDate && x.Field<DateTime>("HoliDateTime") >= NewBatchStartDate);
-                if (holidateDate != null && holidateDate.Count() > 0)
+                var holidaysInRange = dtHolidays.AsEnumerable().Where(x => x.Field<DateTime>("HoliDateTime") < IntCommitDate && x.Field<DateTime>("HoliDateTime") >= NewBatchStartDate);
+                if (holidaysInRange != null && holidaysInRange.Count() > 0)
                 {
-                    TotalCount = TotalCount + holidateDate.ToList().Count;
+                    TotalCount = TotalCount + holidaysInRange.ToList().Count;
                     // Holidays add to the week-off count, so both shifts come from the same base
                     // date. Example: 2 week-off days and 1 holiday give a start 3 days earlier.
                     NewBatchStartDate = ScrptBatchStartDate.AddDays(-TotalCount);
@@ -106,10 +104,10 @@ namespace BAL.Forms.Planning
 
             if (dtHolidays != null && dtHolidays.Rows != null && dtHolidays.Rows.Count > 0)
             {
-                var holidateDate = dtHolidays.AsEnumerable().Where(x => x.Field<DateTime>("HoliDateTime") < IntCommitDate && x.Field<DateTime>("HoliDateTime") >= NewBatchStartDate);
-                if (holidateDate != null && holidateDate.Count() > 0)
+                var holidaysInRange = dtHolidays.AsEnumerable().Where(x => x.Field<DateTime>("HoliDateTime") < IntCommitDate && x.Field<DateTime>("HoliDateTime") >= NewBatchStartDate);
+                if (holidaysInRange != null && holidaysInRange.Count() > 0)
                 {
-                    TotalCount = TotalCount + holidateDate.ToList().Count;
+                    TotalCount = TotalCount + holidaysInRange.ToList().Count;
                 }
                 NewBatchStartDate = ScrptBatchStartDate.AddDays(-TotalCount);
             }
@@ -142,10 +140,10 @@ namespace BAL.Forms.Planning
             // days just added is also counted.
             if (dtHolidays != null && dtHolidays.Rows != null && dtHolidays.Rows.Count > 0)
             {
-                var holidateDate = dtHolidays.AsEnumerable().Where(x => x.Field<DateTime>("HoliDateTime") < IntCommitDate && x.Field<DateTime>("HoliDateTime") >= NewBatchStartDate);
-                if (holidateDate != null && holidateDate.Count() > 0)
+                var holidaysInRange = dtHolidays.AsEnumerable().Where(x => x.Field<DateTime>("HoliDateTime") < IntCommitDate && x.Field<DateTime>("HoliDateTime") >= NewBatchStartDate);
+                if (holidaysInRange != null && holidaysInRange.Count() > 0)
                 {
-                    TotalCount = TotalCount + holidateDate.ToList().Count;
+                    TotalCount = TotalCount + holidaysInRange.ToList().Count;
                 }
                 NewBatchStartDate = ScrptBatchStartDate.AddDays(-TotalCount);
             }
