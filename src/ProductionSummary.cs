@@ -11,7 +11,7 @@ namespace BAL
         /// </summary>
         public DataTable ProductionSummary_GetTotal(DataTable dt)
         {
-                if (dt.Rows.Count > 0 && dt.Rows.Count >= 3)
+                if (dt.Rows.Count >= 3)
                 {
 
                     dt.Columns.Add("Total");
@@ -51,7 +51,7 @@ namespace BAL
                         dt.Rows[i]["Total"] = tempTotal;
                     }
 
-                    //computing melting loss - the only row which requires diferenct computing
+                    //computing melting loss - the only row which requires different computing
                     if (dt.Rows.Count >= 14)
                     {
                         if (dt.Rows[13]["Total"] != null && dt.Rows[13]["Total"].ToString() != string.Empty && dt.Rows[1]["Total"] != null && dt.Rows[1]["Total"].ToString() != string.Empty)

@@ -48,7 +48,7 @@ namespace BAL
             try
             {
                 double dblWeight = 0;
-                if (Convert.ToDouble(strWeight) > Convert.ToDouble(1000))
+                if (Convert.ToDouble(strWeight) > 1000)
                 {
                     dblWeight = Convert.ToDouble(strWeight) / 1000;
                     strWeight = String.Format("{0:0}", dblWeight) + " Ton";

@@ -234,10 +234,9 @@ namespace BAL.Production
         /// </summary>
         public async Task<DataTable> SetCoreAssigningQty(DataTable dataTablePass)
         {
-            DataTable TmpReturnRecord = new DataTable();
             // Clone copies only the schema. A null input throws here, before the try block, so the
             // exception reaches the caller.
-            TmpReturnRecord = dataTablePass.Clone();
+            DataTable TmpReturnRecord = dataTablePass.Clone();
             try
             {
                 if (dataTablePass != null && dataTablePass.Rows.Count > 0)
@@ -1087,10 +1086,9 @@ namespace BAL.Production
                     }
                 }
 
-                DataTable dtPresentCore2 = new DataTable();
                 // Strings and longs are set on an empty clone before import, so mixed source types
                 // can be grouped and summed. Non-numeric consumption values fail on import.
-                dtPresentCore2 = dtPresentCore1.Clone();
+                DataTable dtPresentCore2 = dtPresentCore1.Clone();
                 dtPresentCore2.Columns["CoreBoxID"].DataType = typeof(string);
                 dtPresentCore2.Columns["CoreBoxName"].DataType = typeof(string);
                 dtPresentCore2.Columns["Qty"].DataType = typeof(string);

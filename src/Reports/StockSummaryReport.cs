@@ -22,7 +22,7 @@ namespace BAL.Reports
 
                 foreach (DataRow row in dt.Rows)
                 {
-                    int productionQty, inwardQty,rejectionQty, orderQty,stockQty,PartyrejectionQty,pendingProduction,dispatchQty;
+                    int productionQty, inwardQty,rejectionQty, orderQty,stockQty,PartyrejectionQty,dispatchQty;
                     productionQty = row.IsNull("ProductionQty") ? 0 : Convert.ToInt32(row["ProductionQty"]);
                     inwardQty = row.IsNull("InwardQty") ? 0 : Convert.ToInt32(row["InwardQty"]);
                     rejectionQty = row.IsNull("RejectionQty") ? 0 : Convert.ToInt32(row["RejectionQty"]);
@@ -30,9 +30,6 @@ namespace BAL.Reports
                     // orderQty is optional: a missing column or null counts as zero.
                     orderQty = dt.Columns.Contains("orderQty") && !row.IsNull("orderQty") ? Convert.ToInt32(row["orderQty"]) : 0;
                     stockQty = row.IsNull("OpeningStockQuantity") ? 0 : Convert.ToInt32(row["OpeningStockQuantity"]);
-                    // PendingProduction was just added above, so this read is always null and
-                    // gives zero.
-                    pendingProduction = row.IsNull("PendingProduction") ? 0 : Convert.ToInt32(row["PendingProduction"]);
                     dispatchQty = row.IsNull("DispatchedQty")? 0:Convert.ToInt32(row["DispatchedQty"]);
 
                     // OK quantity = production + inward - all rejections, e.g. 100 + 20 - (5 + 3)
