@@ -2,13 +2,8 @@ using System;
 using System.Data;
 using DAL;
 using OAL;
-
-
-
-
 using System.Data.SqlClient;
-using OAL;
-using System.Data;
+
 namespace BAL
 {
    /// <summary>

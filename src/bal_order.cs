@@ -3,11 +3,6 @@ using System.Data;
 using DAL;
 using OAL;
 
-
-
-
-using DAL;
-
 namespace BAL
 {
     /// <summary>
